@@ -498,10 +498,11 @@ namespace Lantelix.DataManager
         /*****************************************************************/
         public int Pos(DataString search, int start, int maxlen)
         {
-            // maxlen is not used; the scan always runs to the end of the buffer. An empty pattern
-            // never matches.
-            if ((Length - start < search.Length) || (search.Length == 0)) return -1;
-            for (int i = start, maxi = (Length - search.Length) + 1; i < maxi; i++)
+            // Only the maxlen bytes from start are searched: a match must end within them. An
+            // empty pattern never matches.
+            int fin = (maxlen < Length - start) ? start + maxlen : Length;
+            if ((fin - start < search.Length) || (search.Length == 0)) return -1;
+            for (int i = start, maxi = (fin - search.Length) + 1; i < maxi; i++)
             {
                 // Reaching j == search.Length means every byte matched, so the match start is
                 // returned.
@@ -592,9 +593,11 @@ namespace Lantelix.DataManager
         }
         public override int GetHashCode()
         {
-            // Combines reference-based hashes, so two buffers that compare equal through == may
-            // still get different hash codes.
-            return base.GetHashCode() ^ Data.GetHashCode();
+            // Follows the bytes, so two buffers that compare equal through == get the same code.
+            int hash = 17;
+            for (int i = 0; i < Length; i++)
+                hash = hash * 31 + Data[i];
+            return hash;
         }
     }
 }
