@@ -109,6 +109,7 @@ namespace Tests
             Assert.Equal(2, idx.List.Count);
             Assert.Equal(":)", idx[0].ToString());
             Assert.Equal("Smile", idx[0].Valeur2);
+            Assert.Equal(TType.Smiley, idx[0].Type);
             Assert.Equal("pic1.png", idx[1].ToString());
             Assert.Equal("", idx[1].Valeur2);
             Assert.Equal(2, Tools.LoadImage(idx[1].Dossier + "\\" + idx[1].NomFichier, true).Width);

@@ -74,6 +74,15 @@ namespace PrjMSNdecrypter
 		{
 			get{return _attributs["Location"] as string;}
 		}
+		public TType Type
+		{
+			get
+			{
+				int type;
+				int.TryParse(_attributs["Type"] as string, out type);
+				return (TType)type;
+			}
+		}
 		public int Taille
 		{
 			set{_attributs["Size"] = value.ToString();}
