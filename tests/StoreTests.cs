@@ -52,12 +52,11 @@ namespace Tests
         {
             DataString data = new DataString();
             data.LireFichier(fichier);
-            string attributs = "Creator" + Email + "Size" + data.Length + "Type" + type + "Location" + Path.GetFileName(fichier)
-                + "Friendly" + friendly + "SHA1D" + Base64SHA1(data);
-            string sha1c = Base64SHA1(new DataString(attributs));
-            string tag = "<msnobj" + attributs.Replace("Creator", " Creator=\"").Replace("Size", "\" Size=\"")
-                .Replace("Type", "\" Type=\"").Replace("Location", "\" Location=\"").Replace("Friendly", "\" Friendly=\"")
-                .Replace("SHA1D", "\" SHA1D=\"") + "\" SHA1C=\"" + sha1c + "\"/>";
+            string size = data.Length.ToString(), location = Path.GetFileName(fichier), sha1d = Base64SHA1(data);
+            string sha1c = Base64SHA1(new DataString("Creator" + Email + "Size" + size + "Type" + type + "Location" + location
+                + "Friendly" + friendly + "SHA1D" + sha1d));
+            string tag = "<msnobj Creator=\"" + Email + "\" Size=\"" + size + "\" Type=\"" + type + "\" Location=\"" + location
+                + "\" Friendly=\"" + friendly + "\" SHA1D=\"" + sha1d + "\" SHA1C=\"" + sha1c + "\"/>";
             return string.Format(modele, tag);
         }
 

@@ -28,7 +28,7 @@ namespace PrjMSNdecrypter
 			_chemin.Width = 300;
 			_dossiers.DropDownStyle = ComboBoxStyle.DropDownList;
 			_dossiers.Width = 160;
-			_dossiers.SelectedIndexChanged += delegate { Lister(); };
+			_dossiers.SelectedIndexChanged += delegate { if (_dossiers.SelectedIndex >= 0) Lister(); };
 
 			_liste.Dock = DockStyle.Fill;
 			_liste.View = View.Details;
