@@ -51,6 +51,11 @@ namespace Tests
             read.LireFichier(file);
             Assert.Equal("short", read.ToString());
             Directory.Delete(dir, true);
+
+            string nom = Guid.NewGuid() + ".bin";
+            new DataString("plain").EcrireFichier(nom);
+            Assert.Equal("plain", File.ReadAllText(nom));
+            File.Delete(nom);
         }
 
         [Fact]

@@ -57,9 +57,15 @@ namespace Lantelix.DataManager
             if (fi.Exists == false) return;
             BinaryReader fr;
             fr = new BinaryReader(fi.OpenRead());
-            //Taille du fichier
-            Data = fr.ReadBytes((Int32)fi.Length);
-            fr.Close();
+            try
+            {
+                //Taille du fichier
+                Data = fr.ReadBytes((Int32)fi.Length);
+            }
+            finally
+            {
+                fr.Close();
+            }
         }
         /// <summary>
         /// Creates the parent directories first by recursion, then this one, stopping at the first
@@ -75,7 +81,7 @@ namespace Lantelix.DataManager
         }
         public void EcrireFichier(String Fichier)
         {
-            CreerDossier(Path.GetDirectoryName(Fichier));
+            CreerDossier(Path.GetDirectoryName(Path.GetFullPath(Fichier)));
             FileInfo fi = new FileInfo(Fichier);
             // OpenWrite does not truncate, so a longer existing file is deleted first; otherwise
             // its trailing bytes would remain after the new data.
@@ -83,8 +89,14 @@ namespace Lantelix.DataManager
 
             BinaryWriter fw;
             fw = new BinaryWriter(fi.OpenWrite());
-            fw.Write(Data);
-            fw.Close();
+            try
+            {
+                fw.Write(Data);
+            }
+            finally
+            {
+                fw.Close();
+            }
         }
         
         
