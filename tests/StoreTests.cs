@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Lantelix.DataManager;
 using PrjMSNdecrypter;
@@ -207,6 +209,28 @@ namespace Tests
 
             File.WriteAllText(fichier, "no backup");
             Assert.Equal(MSNBackup.TRestoreError.BadFileFormat, new MSNBackup(Email, null).Restore(fichier, autre));
+
+            using (FileStream fs = File.Create(fichier))
+            {
+                BinaryFormatter bf = new BinaryFormatter();
+                bf.Serialize(fs, new MSN2DiskVersion());
+                bf.Serialize(fs, new Sonde());
+            }
+            Assert.Equal(MSNBackup.TRestoreError.BadFileFormat, new MSNBackup(Email, null).Restore(fichier, autre));
+            Assert.False(Sonde.Lue);
+        }
+
+        /// <summary>A type that no backup holds: it tells whether Restore read it.</summary>
+        [Serializable]
+        private class Sonde
+        {
+            public static bool Lue;
+
+            [OnDeserialized]
+            private void Lecture(StreamingContext contexte)
+            {
+                Lue = true;
+            }
         }
     }
 }

@@ -8,8 +8,8 @@ namespace PrjMSNdecrypter
 	internal class MSN2DiskRegistryKey : MSN2DiskObject
 	{
 		protected string _key;
-		protected MSN2DiskRegistryKey[] _keys=null;
-		protected MSN2DiskRegistryValue[] _values=null;
+		protected MSN2DiskRegistryKey[] _keys=new MSN2DiskRegistryKey[0];
+		protected MSN2DiskRegistryValue[] _values=new MSN2DiskRegistryValue[0];
 
 		public MSN2DiskRegistryKey(string Key,string Password,string Email)
 			:base(Key,Password,Email)
@@ -28,13 +28,13 @@ namespace PrjMSNdecrypter
 			this._keys=new MSN2DiskRegistryKey[keys.Length];
 			for (int i=0;i<keys.Length;i++)
 			{
-				this._keys[i] = new MSN2DiskRegistryKey(_key+"/"+keys[i],_password,_email);
+				this._keys[i] = new MSN2DiskRegistryKey(_key+"\\"+keys[i],_password,_email);
 			}
 			string[] vals = key.GetValueNames();
 			this._values=new MSN2DiskRegistryValue[vals.Length];
 			for (int i=0;i<vals.Length; i++)
 			{
-				this._values[i] = new MSN2DiskRegistryValue(_key+"/"+vals[i],_password,_email);
+				this._values[i] = new MSN2DiskRegistryValue(_key+"\\"+vals[i],_password,_email);
 			}
 			key.Close();
 		}

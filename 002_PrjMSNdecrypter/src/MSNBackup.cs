@@ -1,6 +1,8 @@
 using System;
 using Lantelix.DataManager;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace PrjMSNdecrypter
@@ -87,16 +89,23 @@ namespace PrjMSNdecrypter
 		{
 			BinaryFormatter bf = new BinaryFormatter();
 			FileStream fs = new FileStream(Fichier,FileMode.Create,FileAccess.Write,FileShare.None);
-			MSN2DiskVersion v = new MSN2DiskVersion();
-			bf.Serialize(fs,v);
-			_version = v.Version;
-			bf.Serialize(fs,_disk);
-			fs.Close();
+			try
+			{
+				MSN2DiskVersion v = new MSN2DiskVersion();
+				bf.Serialize(fs,v);
+				_version = v.Version;
+				bf.Serialize(fs,_disk);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 		//restaure les fichiers modifiés dans le rép. passé en paramètre : DossierDestination est parent de "MessengerPC"
 		public TRestoreError Restore(string FichierSource,string DossierDestination)
 		{
 			BinaryFormatter bf = new BinaryFormatter();
+			bf.Binder = new TypesSauvegarde();
 			FileStream fs = new FileStream(FichierSource,FileMode.Open,FileAccess.Read,FileShare.Read);
 			try
 			{
@@ -124,6 +133,20 @@ namespace PrjMSNdecrypter
 		public string Version
 		{
 			get{return this._version;}
+		}
+		//une sauvegarde ne contient que des types du programme et de Lantelix.DataManager : tout autre type est refusé avant d'être lu
+		private class TypesSauvegarde : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				string nom = new AssemblyName(assemblyName).Name;
+				foreach (Assembly a in new Assembly[]{typeof(MSN2Disk).Assembly, typeof(DataString).Assembly})
+				{
+					Type t = (nom == a.GetName().Name) ? a.GetType(typeName) : null;
+					if (t != null)return t;
+				}
+				throw new SerializationException(typeName);
+			}
 		}
   
 	}

@@ -62,7 +62,7 @@ namespace PrjMSNdecrypter {
 			while(NbThread>MAX_NB_THREAD) {
 				Thread.Sleep(MAX_NB_THREAD);
 			}
-			NbThread++;
+			Interlocked.Increment(ref NbThread);
 			t_load.Start();
 		}
 
@@ -85,7 +85,7 @@ namespace PrjMSNdecrypter {
 					_parent.SmallImageList.Images.Add(i);
 					ImageIndex=_parent.SmallImageList.Images.Count-1;
 				} catch(Exception){}
-				finally {NbThread--;}
+				finally {Interlocked.Decrement(ref NbThread);}
 			}
 		}
 		#endregion
