@@ -37,8 +37,9 @@ static int read_secret(const char *path, unsigned char secret[32])
     return n == 32;
 }
 
-/* Reads the user's secret, or makes it: written to a private file, then linked into place so that
-   two first calls at once agree on one secret. */
+/* Reads the user's secret, or makes it: written to a private file of its own (mkstemp, so two
+   threads of one process don't share it), then linked into place so that two first calls at once
+   agree on one secret. */
 static int user_secret(unsigned char secret[32])
 {
     const char *home = getenv("HOME");
@@ -48,8 +49,8 @@ static int user_secret(unsigned char secret[32])
     snprintf(path, sizeof path, "%s/.crypt32-stub-key", home);
     if (read_secret(path, secret))
         return 1;
-    snprintf(tmp, sizeof tmp, "%s.%d", path, (int)getpid());
-    int fd = open(tmp, O_WRONLY | O_CREAT | O_TRUNC, 0600);
+    snprintf(tmp, sizeof tmp, "%s.XXXXXX", path);
+    int fd = mkstemp(tmp);
     if (fd < 0)
         return 0;
     int ok = RAND_bytes(secret, 32) == 1 && write(fd, secret, 32) == 32;
