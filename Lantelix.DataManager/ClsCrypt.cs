@@ -31,7 +31,7 @@ namespace Lantelix.DataManager
             public IntPtr pbData;
         }
 
-        private static IntPtr NullPtr = ((IntPtr)((int)(0)));
+        private static IntPtr NullPtr = IntPtr.Zero;
 
         [DllImport("Crypt32.dll", SetLastError = true, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         private static extern bool CryptProtectData(ref DATA_BLOB pDataIn, String szDescription, ref DATA_BLOB pOptionalEntropy, IntPtr pReserved, ref CRYPTPROTECT_PROMPTSTRUCT pPrompt, int dwFlags, ref DATA_BLOB pDataOut);
