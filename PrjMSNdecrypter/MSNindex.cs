@@ -74,26 +74,24 @@ namespace PrjMSNdecrypter {
         /// <param name="idxdata">les données chargées</param>
         protected void LoadElts( DataString idxdata ) {
 
-            DataString header0, headeren, fin, warning, tmp;
+            DataString header0, headeren, fin, contentid, contenttype;
             int p, p2, p3;
             DataString data;
             MSNelt newelt;
             DataString NL;
             int pp;
-            DataString data2;
-            MSNelt elt2;
 
             switch( _idxstruct ) {
                 case TFileStruct.StructVide:
                     header0 = new DataString( "<msnobj " );
                     headeren = new DataString( "/>\t" ); // normalement on a CRLF minimum
-                    warning = new DataString( "contentid\t" );
-                    tmp = new DataString( "contenttype\t" );
+                    contentid = new DataString( "contentid\t" );
+                    contenttype = new DataString( "contenttype\t" );
                     fin = new DataString( "\t" );
                     header0.ToUnicode();
                     headeren.ToUnicode();
-                    warning.ToUnicode();
-                    tmp.ToUnicode();
+                    contentid.ToUnicode();
+                    contenttype.ToUnicode();
                     fin.ToUnicode();
 
                     do {
@@ -106,16 +104,16 @@ namespace PrjMSNdecrypter {
                         if ( p < 0 ) return;
                         p += headeren.Length;
                         if ( p > 0 ) {
-                            p2 = idxdata.Pos( warning, p, 100 ); // Have Space
-                            p3 = idxdata.Pos( tmp, p, 100 ); // have space
+                            p2 = idxdata.Pos( contentid, p, 100 ); // Have Space
+                            p3 = idxdata.Pos( contenttype, p, 100 ); // have space
 
                             // Only one of the two markers may be found within the next 100
                             // positions. A missing one is -1 plus its marker length, which stays
                             // below the position of the found one, so Math.Max picks the found
                             // marker.
                             if ( p2 >= 0 || p3 >= 0 ) {
-                                p2 += warning.Length;
-                                p3 += tmp.Length;
+                                p2 += contentid.Length;
+                                p3 += contenttype.Length;
                                 // cas special ou on n'a pas la fin... 
                                 p = Math.Max( p2, p3 );
                                 // The entry ends at the first tab after the contentid/contenttype
@@ -156,11 +154,11 @@ namespace PrjMSNdecrypter {
                         if ( pp < 0 ) return;
 
                         pp += NL.Length;
-                        data2 = new DataString( idxdata.Left( pp ) );
-                        data2.ToASCIIBin();
+                        data = new DataString( idxdata.Left( pp ) );
+                        data.ToASCIIBin();
 
-                        elt2 = new MSNelt( _chemin + "\\" + _dossier, data2, _idxstruct );
-                        _list.Add( elt2 );
+                        newelt = new MSNelt( _chemin + "\\" + _dossier, data, _idxstruct );
+                        _list.Add( newelt );
 
                         if ( pp > 0 ) {
                             idxdata.ToCut( pp );
@@ -209,7 +207,7 @@ namespace PrjMSNdecrypter {
                 case TFileStruct.StructVide:
                        return "" ;
                 case TFileStruct.Struct310A:
-                    // Struct310A entries carry a line-feed prefix, StructVide entries carry none.
+                    // Struct310A entries end with a line feed, StructVide entries with nothing more.
                     return (new DataString( new Byte[] { 10 } ).StringASCIIBin);
 
                 default :
